@@ -1,0 +1,14 @@
+namespace QuaraNo.Cms.Manifest.Common
+{
+    /// <summary>
+    /// https://www.w3.org/TR/appmanifest/#dfn-orientation-member
+    /// </summary>
+    public enum ManifestOrientation
+    {
+        /// <summary>
+        /// Values are written to storage under these names.
+        /// </summary>
+        portrait,
+        landscape,
+    }
+}
