@@ -108,7 +108,7 @@ namespace QuaraNo.Cms.Manifest.Common
                 short_name = rawValue.short_name,
                 start_url = rawValue.start_url,
                 scope = rawValue.scope,
-                display = rawValue.display.To<ManifestDisplay?>(),
+                display = rawValue.display?.Replace(ManifestDisplayMinimalUi, nameof(ManifestDisplay.minimalUi)).To<ManifestDisplay?>(),
                 theme_color = rawValue.theme_color,
                 background_color = rawValue.background_color,
                 orientation = rawValue.orientation,
@@ -157,6 +157,7 @@ namespace QuaraNo.Cms.Manifest.Common
             rawValue.display = ManifestDisplayString(model.display);
             rawValue.theme_color = model.theme_color;
             rawValue.background_color = model.background_color;
+            rawValue.orientation = model.orientation;
             rawValue.description = model.description;
             // Icons are never stored; they are rebuilt from the domain icon when the JSON is
             // served.

@@ -101,6 +101,21 @@ namespace QuaraNo.Cms.Manifest.Common.Tests
             Assert.Equal("News", (string)ManifestJson(121)["name"]);
         }
 
+        [Fact]
+        public void OrientationAndMinimalUiLoadBackAsSaved()
+        {
+            var form = Form(141);
+            form.orientation = ManifestOrientation.landscape;
+            form.display = ManifestDisplay.minimalUi;
+            _service.SaveManifest(Context(141), form);
+
+            var loaded = _service.GetManifest(Context(141));
+            Assert.Equal((ManifestOrientation.landscape, ManifestDisplay.minimalUi), (loaded.orientation, loaded.display));
+            var json = _service.GetManifestJson(Context(141));
+            Assert.Contains("\"orientation\":\"landscape\"", json);
+            Assert.Contains("\"display\":\"minimal-ui\"", json);
+        }
+
         [Theory]
         [InlineData(ManifestDisplay.fullscreen, "fullscreen")]
         [InlineData(ManifestDisplay.standalone, "standalone")]
