@@ -75,7 +75,7 @@ namespace QuaraNo.Cms
     }
 
     /// <summary>
-    /// Keeps values as JSON in StorageEntity rows, one label per domain.
+    /// Keeps values as JSON in StorageEntity rows, one value per domain and label.
     /// </summary>
     public class CmsKeyValueStoreHelper
     {

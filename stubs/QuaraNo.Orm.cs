@@ -50,7 +50,7 @@ namespace QuaraNo.Orm.Entities
 
         public string Name { get; }
 
-        public object ValueOf(object entity)
+        private object ValueOf(object entity)
         {
             return entity.GetType().GetProperty(Name).GetValue(entity);
         }
