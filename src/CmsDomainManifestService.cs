@@ -218,8 +218,13 @@ namespace QuaraNo.Cms.Manifest.Common
 
             var domainManifests = CacheManifest(requestContext);
 
-            // Missing domain gives null, and the next line then throws.
+            // A domain with no stored manifest gets null, as GetManifest gives.
             var manifest = domainManifests.GetValueOrDefault(fkDomain);
+
+            if(manifest == null)
+            {
+                return null;
+            }
 
             // Icons are built once and then kept on the cached object until the cache refreshes.
             manifest.icons ??= GetDomainIcons(requestContext, manifest);

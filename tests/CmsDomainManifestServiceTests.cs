@@ -84,6 +84,7 @@ namespace QuaraNo.Cms.Manifest.Common.Tests
             using var codec = SKCodec.Create(Path.Combine(_applicationInfo.PublicPath, src.Substring("/site/".Length)));
             Assert.Equal((SKEncodedImageFormat.Png, 192, 192), (codec.EncodedFormat, codec.Info.Width, codec.Info.Height));
             Assert.Empty(ManifestJson(112)["icons"]);
+            Assert.Null(_service.GetManifestJson(Context(113)));
         }
 
         [Fact]
